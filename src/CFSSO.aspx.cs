@@ -31,6 +31,12 @@ namespace CFSharepointSSO
                 passwordControl = Request.QueryString["pc"];
                 ssoApp = Request.QueryString["app"];
 
+                // Post the credentials only to the login page that the site configures for the application
+                if (url == null || url != System.Web.Configuration.WebConfigurationManager.AppSettings["CFSSO." + ssoApp])
+                {
+                    throw new Exception("The login page is not the one configured for this Single Sign On application");
+                }
+
                 // Retrieve credentials from SSO for the current user
                 GetCredentials(ssoApp, out userName, out pwd);
 

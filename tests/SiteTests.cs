@@ -19,11 +19,19 @@ namespace CFSharepointSSO.Tests
         [Fact]
         public void SignInPostsStoredCredentialsHtmlEncoded()
         {
-            string html = Get("/_layouts/CFSharepointSSO/CFSSO.aspx?url=" + Uri.EscapeDataString("http://app/login?a=1&b='2'") + "&uc=" + Uri.EscapeDataString("user'id") + "&pc=pwd&app=crm");
+            string html = Get("/_layouts/CFSharepointSSO/CFSSO.aspx?url=" + Uri.EscapeDataString("http://app/login?a=1&b='x y'") + "&uc=" + Uri.EscapeDataString("user'id") + "&pc=pwd&app=crm");
             Assert.Contains("<body onload='document.login.submit();'>", html);
-            Assert.Contains("<form name='login' id='login' method='post' action='http://app/login?a=1&amp;b=&#39;2&#39;'>", html);
+            Assert.Contains("<form name='login' id='login' method='post' action='http://app/login?a=1&amp;b=&#39;x y&#39;'>", html);
             Assert.Contains("<input type='hidden' name='user&#39;id' id='user&#39;id' value='o&#39;brien&lt;&amp;&gt;' />", html);
             Assert.Contains("<input type='hidden' name='pwd' id='pwd' value='p&quot;w&#39;d&amp;&lt;' />", html);
+        }
+
+        [Fact]
+        public void SignInRefusesLoginPageNotConfiguredForApplication()
+        {
+            string html = Get("/_layouts/CFSharepointSSO/CFSSO.aspx?url=http://other/login&uc=u&pc=p&app=crm");
+            Assert.Contains("The login page is not the one configured for this Single Sign On application", html);
+            Assert.DoesNotContain("<form", html);
         }
 
         [Fact]
@@ -38,11 +46,11 @@ namespace CFSharepointSSO.Tests
         [Fact]
         public void WebPartFramesSignInPage()
         {
-            string html = Get("/default.aspx?Url=" + Uri.EscapeDataString("http://app/login?a=1&b=x y") + "&SsoApp=crm");
+            string html = Get("/default.aspx?Url=" + Uri.EscapeDataString("http://app/login?a=1&b='x y'") + "&SsoApp=crm");
             string src = Regex.Match(html, "<iframe src='([^']*)' id='frame1'").Groups[1].Value;
-            Assert.Equal("/_layouts/CFSharepointSSO/CFSSO.aspx?url=http%3a%2f%2fapp%2flogin%3fa%3d1%26b%3dx+y&uc=username&pc=password&app=crm", src);
+            Assert.Equal("/_layouts/CFSharepointSSO/CFSSO.aspx?url=http%3a%2f%2fapp%2flogin%3fa%3d1%26b%3d%27x+y%27&uc=username&pc=password&app=crm", src);
             string form = Get(src);
-            Assert.Contains("action='http://app/login?a=1&amp;b=x y'", form);
+            Assert.Contains("action='http://app/login?a=1&amp;b=&#39;x y&#39;'", form);
             Assert.Contains("name='username' id='username' value='o&#39;brien&lt;&amp;&gt;'", form);
             Assert.Contains("name='password' id='password' value='p&quot;w&#39;d&amp;&lt;'", form);
         }
